@@ -90,7 +90,7 @@ namespace SDTMWarpLib.Data
 
             foreach (KeyValuePair<String, Vector3i> serverWarp in serverWarps)
             {
-                if (API.Permissions.isAllowed(cInfo, "warplib.serverwarps." + serverWarp.Key))
+                if (SDTM.API.Permissions.isAllowed(cInfo, "warplib.serverwarps." + serverWarp.Key))
                 {
                     output.Add(serverWarp.Key, serverWarp.Value);
                 }
@@ -128,7 +128,7 @@ namespace SDTMWarpLib.Data
 
             serverWarps.Add(Warpname, pos);
 
-            API.Permissions.RegisterPermission("warplib.serverwarps." + Warpname);
+            SDTM.API.Permissions.RegisterPermission("warplib.serverwarps." + Warpname);
 
             Write();
 
