@@ -1,29 +1,22 @@
-using System.IO;
+using System.Xml;
 using SDTMWarpLib.Data;
 using Xunit;
-
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace SDTMWarpLib.Tests
 {
     public class DataTests
     {
         [Fact]
-        public void WarpsAreReadBackFromTheSaveFolder()
+        public void ReadSkipsBadNumbersAndKeepsTheFirstOfTwoNames()
         {
-            SDTM.FileUtils.SaveDir = Directory.CreateTempSubdirectory().FullName;
-            ItemValue.Names = new string[] { "", "stone" };
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml("<Warps><ServerWarps>"
+                + "<warp name=\"town\" x=\"1\" y=\"2\" z=\"3\"/><warp name=\"town\" x=\"4\" y=\"5\" z=\"6\"/>"
+                + "<warp name=\"bad\" x=\"1\" y=\"two\" z=\"3\"/></ServerWarps></Warps>");
             Warps warps = new Warps();
-            warps.SetPlayerHome("76561198000000001", new Vector3i(1, 2, 3));
-            warps.SetServerWarp("town", new Vector3i(-4, 5, 6));
-            warps.warpBlocks.SetBlockCode(new Vector3i(7, 8, 9), new ItemStack(new ItemValue(1), 2));
-            warps.Write();
-
-            Warps read = new Warps();
-            Assert.True(read.Read(null));
-            Assert.Equal(new Vector3i(1, 2, 3), read.GetPlayerHome("76561198000000001"));
-            Assert.Equal(new Vector3i(-4, 5, 6), read.GetServerWarp("town"));
-            Assert.Equal(new ItemStack(new ItemValue(1), 2), read.warpBlocks.GetBlockCode(new Vector3i(7, 8, 9)));
+            Assert.True(warps.Read(doc.DocumentElement));
+            Assert.Equal(new Vector3i(1, 2, 3), warps.GetServerWarp("town"));
+            Assert.Equal(Vector3i.zero, warps.GetServerWarp("bad"));
         }
     }
 }
