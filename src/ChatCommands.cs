@@ -14,9 +14,7 @@ namespace SDTMWarpLib
             api.RegisterChatCommand("warps", "Lists Available Warps", "!warps", Warps, "warplib.chatcommands.warps");
             api.RegisterChatCommand("warp", "Warps you to the named Server Warp", "!warp <warpname>", Warp, "warplib.chatcommands.warp");
             api.RegisterChatCommand("sethome", "Sets your Home Warp to your Current Location", "!sethome - Sets your Home Warp to your Current Location", SetHome, "warplib.chatcommands.sethome");
-            // This key has no dot before "clearhome", while the handler checks
-            // "warplib.chatcommands.clearhome".
-            api.RegisterChatCommand("clearhome", "Clears your Home Warp", "!clearhome - Clears your Home Warp", ClearHome, "warplib.chatcommandsclearhome");
+            api.RegisterChatCommand("clearhome", "Clears your Home Warp", "!clearhome - Clears your Home Warp", ClearHome, "warplib.chatcommands.clearhome");
             api.RegisterChatCommand("gohome", "Teleports you to your Home Location", "!gohome - Teleports you to your Home Location", GoHome, "warplib.chatcommands.gohome");
             
         }

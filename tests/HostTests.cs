@@ -112,6 +112,15 @@ namespace SDTMWarpLib.Tests
         }
 
         [Fact]
+        public void ChatClearHomeClearsTheHome()
+        {
+            Start();
+            Run("join bob 1 2 3", "cmd bob sethome", "grant bob warplib.chatcommands.clearhome");
+            Assert.Contains("Home Warp Cleared", Run("say bob !clearhome"));
+            Assert.False(API.PlayerHasHome(SDTM.PlayerUtils.GetEntityPlayer(host.Client("bob"))));
+        }
+
+        [Fact]
         public void PricedWarpsAndHomeTakeTheirPriceFirst()
         {
             Start(true);
