@@ -50,7 +50,7 @@ namespace SDTMWarpLib
             get
             {
                 List<string> names = new List<string>();
-                foreach (string n in _warpList.Keys)
+                foreach (string n in WarpData.GetServerWarps().Keys)
                 {
                     names.Add(n);
                 }

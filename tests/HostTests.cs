@@ -80,6 +80,14 @@ namespace SDTMWarpLib.Tests
         }
 
         [Fact]
+        public void WarpNamesListsTheStoredServerWarps()
+        {
+            Start();
+            Run("join bob 1 2 3", "cmd bob warps add town", "cmd bob warps add vault");
+            Assert.Equal(new string[] { "town", "vault" }, API.Instance.WarpNames);
+        }
+
+        [Fact]
         public void ChatWarpsListsHomeAndPermittedWarps()
         {
             Start();
