@@ -253,7 +253,7 @@ namespace SDTMWarpLib
             return;
         }
 
-        private void SaveConfig()
+        public void SaveConfig()
         {
             SDTM.XMLConfig cfg = new SDTM.XMLConfig("warplib");
             cfg.Set("enabled", (Enabled ? "true" : "false"));

@@ -122,7 +122,21 @@ namespace SDTMWarpLib
 
         public override void Execute(List<string> _params, CommandSenderInfo _senderInfo)
         {
-            SdtdConsole.Instance.Output("[warpset] Support Coming Soon...");
+            bool value;
+            if (_params.Count == 0)
+            {
+                SdtdConsole.Instance.Output("[warpset] enabled: " + (API.Instance.Enabled ? "true" : "false"));
+            }
+            else if (_params.Count == 2 && _params[0].ToLower() == "enabled" && bool.TryParse(_params[1], out value))
+            {
+                API.Instance.Enabled = value;
+                API.Instance.SaveConfig();
+                SdtdConsole.Instance.Output("[warpset] enabled set to " + (value ? "true" : "false"));
+            }
+            else
+            {
+                SdtdConsole.Instance.Output("[warpset] Usage: warpset <SettingName> <SettingValue>");
+            }
         }
     }
 

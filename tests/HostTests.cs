@@ -88,6 +88,18 @@ namespace SDTMWarpLib.Tests
         }
 
         [Fact]
+        public void WarpSetSavesEnabled()
+        {
+            Start();
+            Run("join bob 1 2 3");
+            Assert.Contains("[warpset] enabled: true", Run("cmd bob warpset"));
+            Assert.Contains("Usage", Run("cmd bob warpset enabled maybe"));
+            Run("cmd bob warpset enabled false");
+            Start();
+            Assert.Contains("[warpset] enabled: false", Run("join bob 1 2 3", "cmd bob warpset"));
+        }
+
+        [Fact]
         public void ChatWarpsListsHomeAndPermittedWarps()
         {
             Start();
