@@ -34,8 +34,6 @@ namespace SDTMWarpLib
 
         public override void Execute(List<string> _params, CommandSenderInfo _senderInfo)
         {
-            // Only the count is checked here. "add" and "remove" read _params[1], so a lone "add"
-            // or "remove" throws.
             if (_params.Count < 1 || _params.Count > 3)
             {
                 SdtdConsole.Instance.Output("[warps] Invalid paramater count.  Expecting 1, 2 or 3, recieved " + _params.Count);
@@ -44,6 +42,11 @@ namespace SDTMWarpLib
             switch (_params[0].ToLower())
             {
                 case "add":
+                    if (_params.Count < 2)
+                    {
+                        SdtdConsole.Instance.Output("[warps] Usage: warps add <WarpName>");
+                        return;
+                    }
                     // Names are lowercased on add, but remove uses the name as typed, so
                     // mixed-case input may not match a stored warp.
                     if (API.ServerWarpExists(_params[1].ToLower()))
@@ -54,15 +57,19 @@ namespace SDTMWarpLib
                     EntityPlayer p1 = SDTM.PlayerUtils.GetEntityPlayer(_senderInfo.RemoteClientInfo);
                     Vector3 pos = p1.GetPosition();
                     int cost = -1;
-                    // If parsing fails, TryParse sets cost to 0, which makes the warp free but
-                    // priced. It is not -1.
-                    if (_params.Count > 2)
-                        int.TryParse(_params[2], out cost);
+                    // A cost that is not a number leaves the warp unpriced (-1).
+                    if (_params.Count > 2 && !int.TryParse(_params[2], out cost))
+                        cost = -1;
                     Log.Out(cost.ToString());
                     API.SetServerWarp(_params[1].ToLower(), pos, cost);
                     SdtdConsole.Instance.Output("[warps] Server Warp '" + _params[1] + "' added");
                     break;
                 case "remove":
+                    if (_params.Count < 2)
+                    {
+                        SdtdConsole.Instance.Output("[warps] Usage: warps remove <WarpName>");
+                        return;
+                    }
                     if (!API.ServerWarpExists(_params[1]))
                     {
                         SdtdConsole.Instance.Output("[warps] Server Warp '" + _params[1] + "' Not Found.");

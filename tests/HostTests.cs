@@ -58,6 +58,8 @@ namespace SDTMWarpLib.Tests
             Assert.Contains("'town' Not Found.", Run("cmd bob warps remove town"));
             Assert.DoesNotContain("town", Run("cmd bob warps list"));
             Assert.Contains("Invalid paramater count", Run("cmd bob warps"));
+            Assert.Contains("[warps] Usage: warps add <WarpName>", Run("cmd bob warps add"));
+            Assert.Contains("[warps] Usage: warps remove <WarpName>", Run("cmd bob warps remove"));
         }
 
         [Fact]
