@@ -67,7 +67,11 @@ namespace SDTMWarpLib
         {
             if (SDTM.API.Permissions.isAllowed(_cInfo, "warplib.chatcommands.warp"))
             {
-                // Assumes at least one parameter; an empty list throws here.
+                if (_params.Count < 1)
+                {
+                    SDTM.PlayerUtils.SendChatMessageAs(_cInfo, SDTM.COLORS.ColorError("Usage: !warp <warpname>"), SDTM.COLORS.ColorModName("Warp"));
+                    return;
+                }
                 string WarpName = _params[0];
                 if (SDTM.API.Permissions.isAllowed(_cInfo, "warplib.serverwarps." + WarpName))
                 {
@@ -156,13 +160,18 @@ namespace SDTMWarpLib
             }
         }
         /// <summary>
-        /// The home is charged before the teleport. It does not check that a home exists, so a
-        /// player without one pays and is sent to the zero vector.
+        /// The home is charged before the teleport. A player without a home is told so and pays
+        /// nothing.
         /// </summary>
         public static void GoHome(List<string> _params, ClientInfo _cInfo)
         {
             if (SDTM.API.Permissions.isAllowed(_cInfo, "warplib.chatcommands.gohome"))
             {
+                if (!API.PlayerHasHome(SDTM.PlayerUtils.GetEntityPlayer(_cInfo)))
+                {
+                    SDTM.PlayerUtils.SendChatMessageAs(_cInfo, SDTM.COLORS.ColorError("Home Warp not Found"), SDTM.COLORS.ColorModName("GoHome"));
+                    return;
+                }
                 if (API.Instance._PaydayEnabled)
                 {
                     int cost = API.GetWarpHomePrice();

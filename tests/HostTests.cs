@@ -156,6 +156,10 @@ namespace SDTMWarpLib.Tests
             SDTMPaydayLib.API.Instance.Credit(host.Client("bob").playerId, 270);
             Assert.Contains("100 Coins taken, 170 left", Run("say bob !warp town"));
             Assert.Contains("120 Coins taken, 50 left", Run("say bob !gohome"));
+            SDTMPaydayLib.API.Instance.Credit(host.Client("bob").playerId, 120);
+            string noHome = Run("cmd bob clearhome", "say bob !gohome");
+            Assert.Contains("Home Warp not Found", noHome);
+            Assert.DoesNotContain("taken", noHome);
         }
 
         [Fact]
