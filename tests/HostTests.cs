@@ -202,13 +202,14 @@ namespace SDTMWarpLib.Tests
         public void WarpDataIsBackAfterARestart()
         {
             Start();
-            Run("join bob 1 2 3", "cmd bob sethome", "cmd bob warps add town", "block 40 4 40 pad", "block 50 4 50 pad",
+            Run("join bob 1 2 3", "cmd bob sethome", "cmd bob warps add town", "cmd bob warps add r&d", "block 40 4 40 pad", "block 50 4 50 pad",
                 "put 40 4 40 stone 1", "put 50 4 50 stone 1");
             Start();
             Run("join bob 40 5 40", "block 40 4 40 pad", "block 50 4 50 pad");
             Assert.Contains("bob moved to 50, 4, 50", Run("step bob"));
             Assert.Contains("bob moved to 1, 2, 3", Run("cmd bob gohome"));
             Assert.Contains("bob moved to 1, 2, 3", Run("cmd bob warp town"));
+            Assert.Contains("bob moved to 1, 2, 3", Run("cmd bob warp r&d"));
         }
     }
 }

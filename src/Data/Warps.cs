@@ -321,7 +321,7 @@ namespace SDTMWarpLib.Data
 
         /// <summary>
         /// Writes the whole state again every time and closes the writer when done, so a writer
-        /// passed in can't be used afterwards. Keys are written as they are, without XML escaping.
+        /// passed in can't be used afterwards. Server warp names are escaped for XML.
         /// </summary>
         public bool Write(StreamWriter sw = null)
         {
@@ -355,7 +355,7 @@ namespace SDTMWarpLib.Data
 
                 Vector3i pos = serverWarp.Value;
 
-                sw.WriteLine("\t\t<warp name=\"" + serverWarp.Key + "\" x=\"" + pos.x + "\" y=\"" + pos.y + "\" z=\"" + pos.z + "\"/>");
+                sw.WriteLine("\t\t<warp name=\"" + System.Security.SecurityElement.Escape(serverWarp.Key) + "\" x=\"" + pos.x + "\" y=\"" + pos.y + "\" z=\"" + pos.z + "\"/>");
             }
 
             sw.WriteLine("\t</ServerWarps>");
