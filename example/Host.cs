@@ -153,6 +153,7 @@ namespace SDTMWarpLib.Example
                         Console.WriteLine("Unknown line: " + line);
                         break;
                 }
+                ThreadManager.RunMainThreadTasks();
             }
             catch (Exception e)
             {

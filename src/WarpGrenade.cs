@@ -29,12 +29,12 @@ namespace SDTMWarpLib
         {
             // A one-shot timer; because AutoReset is false, it fires once.
             aTimer = new System.Timers.Timer(6000);
-            aTimer.Elapsed += OnTimedEvent;
+            aTimer.Elapsed += (source, e) => ThreadManager.AddSingleTaskMainThread("WarpGrenade", _ => OnTimedEvent(source, e));
             aTimer.AutoReset = false;
             aTimer.Enabled = true;
         }
         /// <summary>
-        /// This runs on a timer thread pool thread, not the game's main thread.
+        /// The timer's pool thread only queues this; it runs on the game's main thread.
         /// </summary>
         private void OnTimedEvent(System.Object source, ElapsedEventArgs e)
         {

@@ -181,6 +181,30 @@ public class GameManager
     public World World = new World();
 }
 
+/// <summary>
+/// Work that other threads hand to the game's main thread; the host runs it after each line.
+/// </summary>
+public static class ThreadManager
+{
+    public delegate void MainThreadTaskFunctionDelegate(object _parameter);
+
+    private static readonly System.Collections.Concurrent.ConcurrentQueue<Action> tasks = new System.Collections.Concurrent.ConcurrentQueue<Action>();
+
+    public static void AddSingleTaskMainThread(string _name, MainThreadTaskFunctionDelegate _func, object _parameter = null)
+    {
+        tasks.Enqueue(() => _func(_parameter));
+    }
+
+    public static void RunMainThreadTasks()
+    {
+        Action task;
+        while (tasks.TryDequeue(out task))
+        {
+            task();
+        }
+    }
+}
+
 public class World
 {
     private Dictionary<Vector3i, BlockValue> blocks = new Dictionary<Vector3i, BlockValue>();

@@ -181,7 +181,9 @@ namespace SDTMWarpLib.Tests
         {
             Start();
             Run("join bob 1 2 3", "drop bob warpgrenade 60 5 60");
-            Assert.Contains("bob moved to 60, 5, 60", Run("wait 6.5"));
+            System.Threading.Thread.Sleep(6500);
+            Assert.DoesNotContain("moved", output.ToString());
+            Assert.Contains("bob moved to 60, 5, 60", Run("wait 0"));
         }
 
         /// <summary>
