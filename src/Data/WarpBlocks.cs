@@ -113,7 +113,7 @@ namespace SDTMWarpLib.Data
             return true;
         }
 
-        public bool SetBlockCode(Vector3i blockPos, ItemStack address)
+        public bool SetBlockCode(Vector3i blockPos, ItemStack code)
         {
 
             if (address_to_code.ContainsKey(blockPos))
@@ -121,13 +121,13 @@ namespace SDTMWarpLib.Data
                 RemoveBlock(blockPos);
             }
 
-            return AddBlock(blockPos, address);
+            return AddBlock(blockPos, code);
         }
 
         /**
          * Pick random destination from list!
          */
-        public Vector3i GetDestinationBlock(Vector3i origin, ItemStack address)
+        public Vector3i GetDestinationBlock(Vector3i origin, ItemStack code)
         {
 
             Vector3i outv = Vector3i.zero;
@@ -136,7 +136,7 @@ namespace SDTMWarpLib.Data
             {
 
                 List<Vector3i> possibleDestinations;
-                code_to_address.TryGetValue(address, out possibleDestinations);
+                code_to_address.TryGetValue(code, out possibleDestinations);
                 List<Vector3i> actualDestinations = new List<Vector3i>();
 
                 if (possibleDestinations != null)
