@@ -13,7 +13,7 @@ namespace SDTMWarpLib
     {
         private EntityPlayer _player;
         private EntityItem _item;
-        private System.Timers.Timer aTimer;
+        private System.Timers.Timer _timer;
 
         public WarpGrenade(EntityPlayer player, EntityItem item)
         {
@@ -28,10 +28,10 @@ namespace SDTMWarpLib
         private void SetTimer()
         {
             // A one-shot timer; because AutoReset is false, it fires once.
-            aTimer = new System.Timers.Timer(6000);
-            aTimer.Elapsed += (source, e) => ThreadManager.AddSingleTaskMainThread("WarpGrenade", _ => OnTimedEvent(source, e));
-            aTimer.AutoReset = false;
-            aTimer.Enabled = true;
+            _timer = new System.Timers.Timer(6000);
+            _timer.Elapsed += (source, e) => ThreadManager.AddSingleTaskMainThread("WarpGrenade", _ => OnTimedEvent(source, e));
+            _timer.AutoReset = false;
+            _timer.Enabled = true;
         }
         /// <summary>
         /// The timer's pool thread only queues this; it runs on the game's main thread.
@@ -44,8 +44,8 @@ namespace SDTMWarpLib
                 _item.MarkToUnload();
                 SDTM.PlayerUtils.SetPosition(_player, strikePoint);
             }
-            aTimer.Stop();
-            aTimer.Dispose();
+            _timer.Stop();
+            _timer.Dispose();
         }
 
     }
