@@ -290,8 +290,7 @@ namespace SDTMWarpLib
         public static Vector3i GetPlayerHome(EntityPlayer player)
         {
             string SteamID = SDTM.PlayerUtils.GetSteamID(player.entityId.ToString());
-            Vector3i HomeVector = Instance.WarpData.GetPlayerHome(SteamID);
-            return HomeVector;
+            return Instance.WarpData.GetPlayerHome(SteamID);
         }
         public static bool SetPlayerHome(EntityPlayer player)
         {

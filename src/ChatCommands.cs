@@ -41,7 +41,7 @@ namespace SDTMWarpLib
                 }
                 if (SDTM.API.Permissions.isAllowed(_cInfo, "warplib.chatcommands.warp"))
                 {
-                    System.Collections.Generic.Dictionary<string, Vector3i> warps = API.GetServerWarps(player);
+                    Dictionary<string, Vector3i> warps = API.GetServerWarps(player);
                     foreach (KeyValuePair<string, Vector3i> kp in warps)
                     {
                         if (SDTM.API.Permissions.isAllowed(_cInfo, "warplib.serverwarps." + kp.Key))
