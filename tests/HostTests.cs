@@ -8,7 +8,7 @@ using Xunit;
 namespace SDTMWarpLib.Tests
 {
     /// <summary>
-    /// One test a job, run through the host program as a user types it.
+    /// Each test runs a feature through the host program as a user types it.
     /// </summary>
     public class HostTests
     {
